@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by anything that can be killed.
+/// </summary>
+public interface IEnemy
+{
+    void Die();
+}
