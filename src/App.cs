@@ -34,7 +34,7 @@ public class App : MonoBehaviour
 
         // Kept across scene loads so these static references stay valid.
         DontDestroyOnLoad(gameObject);
-        SceneManager.LoadScene(1); // game scene
+        SceneManager.LoadScene(1); // lobby scene
     }
 
     void Update()

@@ -232,11 +232,6 @@ public enum PlayMode
     Single, Multi
 }
 
-public enum PlayableCharacter
-{
-    None, Ghost, Digger
-}
-
 public struct PlayerPrematchData
 {
     public PlayableCharacter SelectedCharacter;

@@ -1,5 +1,8 @@
 using UnityEngine;
 
+/// <summary>
+/// Numeric values travel in events, so reordering breaks compatibility between peers.
+/// </summary>
 public enum Direction
 {
     N,
