@@ -161,7 +161,7 @@ public static class Host
         p.hopper.tag = "Enemy";
         p.hopper.layer = LayerMask.NameToLayer("Enemies");
         Add<BoltEntity>(p.hopper);
-        Add<HopperBehaviour>(p.hopper, h => { h.walkForce = 5; h.jumpForce = 6; h.maxSpeed = 2; });
+        Add<HopperBehaviour>(p.hopper, h => { h.walkForce = 5; h.jumpForce = 7; h.maxSpeed = 2; });
         Add<Rigidbody2D>(p.hopper);
         Add<BoxCollider2D>(p.hopper, b => b.size = new Vector2(0.8f, 0.8f));
         Add<Animator>(p.hopper);

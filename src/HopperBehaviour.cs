@@ -80,8 +80,8 @@ public class HopperBehaviour : Bolt.EntityEventListener<IHopperState>, IEnemy
     }
 
     /// <summary>
-    /// Marks the pop locally and tells every peer except the owner; those peers set the flag in
-    /// OnEvent.
+    /// Marks the pop locally and tells every peer, the owner included; each sets the flag and takes
+    /// the helmet off in OnEvent.
     /// </summary>
     public void Pop()
     {
@@ -90,6 +90,6 @@ public class HopperBehaviour : Bolt.EntityEventListener<IHopperState>, IEnemy
             return;
         }
         this.isPopped = true;
-        HopperPoppedEvent.Create(entity, EntityTargets.EveryoneExceptOwner).Send();
+        HopperPoppedEvent.Create(entity, EntityTargets.Everyone).Send();
     }
 }
