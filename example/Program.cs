@@ -24,6 +24,8 @@ public static class Program
             Console.WriteLine(Host.Status());
             if (!Engine.Running) break;
         }
+        // The process ends: a hosted session leaves the matchmaking folder.
+        BoltNetwork.ShutdownImmediate();
     }
 
     private static IEnumerable<string> ReadLines(TextReader reader)
