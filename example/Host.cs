@@ -174,7 +174,7 @@ public static class Host
         Add<BoltEntity>(p.lavaPlane);
         Add<LavaPlane>(p.lavaPlane, l => {
             l.shakeCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
-            l.shakeFactor = 0.5f;
+            l.shakeFactor = 2f;
             l.riseCurve = AnimationCurve.Linear(0, 0, 1, 1);
             l.riseInterval = 2;
             l.startHeightOffset = -3;
