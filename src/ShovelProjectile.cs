@@ -78,7 +78,7 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
             case Direction.Nw:
                 rend.sprite = diagonalSprite;
                 rend.transform.localRotation = Quaternion.Euler(0, 0, 90);
-                colliderTransform.localRotation = Quaternion.Euler(0, 0, 45);
+                colliderTransform.localRotation = Quaternion.Euler(0, 0, -45);
                 break;
         }
 
