@@ -203,8 +203,6 @@ namespace Bolt
         protected EntityTargets targets;
         protected ReliabilityModes reliability = ReliabilityModes.ReliableOrdered;
 
-        public ReliabilityModes Reliability => reliability;
-
         /// <summary>A global event reaches every enabled global listener; an entity event reaches its
         /// entity's listeners where the targets include this peer.</summary>
         public void Send()

@@ -24,13 +24,6 @@ namespace UnityEngine.InputSystem
             if (!enabledActions.Contains(this)) enabledActions.Add(this);
         }
 
-        public void Disable()
-        {
-            enabledActions.Remove(this);
-            value = 0;
-            triggered = false;
-        }
-
         public T ReadValue<T>() where T : struct => (T)(object)value;
 
         /// <summary>At the start of each frame: reads the host's values, sets triggered, raises performed.</summary>

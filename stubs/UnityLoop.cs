@@ -229,7 +229,7 @@ namespace UnityEngine
         {
             pendingScene = null;
             foreach (var go in objects.Where(g => g.transform.parent is null && !g.kept).ToList()) DestroyNow(go);
-            activeScene = new Scene { name = scenes[index].name, buildIndex = index };
+            activeScene = new Scene { name = scenes[index].name };
             var first = objects.Count;
             building++;
             try {
@@ -368,7 +368,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
     }
 
     public enum LoadSceneMode { Single, Additive }

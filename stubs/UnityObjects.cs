@@ -35,10 +35,7 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object
-            => typeof(GameObject).IsAssignableFrom(typeof(T))
-                ? Engine.objects.Where(g => g.activeInHierarchy).OfType<T>().ToArray()
-                : Engine.Live<T>().ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.Live<T>().ToArray();
     }
 
     public class ScriptableObject : Object
@@ -111,7 +108,6 @@ namespace UnityEngine
         internal bool awoken, enableCalled, started;
 
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
@@ -163,8 +159,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         internal Transform Root => parentTransform is null ? this : parentTransform.Root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public Transform Find(string n) => children.FirstOrDefault(c => c.gameObject.name == n);
 
         public Transform parent

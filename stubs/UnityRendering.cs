@@ -11,8 +11,6 @@ namespace UnityEngine
     public class Material
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public Material() { }
-        public Material(Material source) => colors = new Dictionary<string, Color>(source.colors);
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : default;
     }
@@ -20,24 +18,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        private bool ownMaterial;
 
         /// <summary>Shared by every renderer using it, copies made by Instantiate included.</summary>
         public Material sharedMaterial { get; set; } = new Material();
-
-        /// <summary>As in Unity, the first use gives this renderer its own copy of the shared material.</summary>
-        public Material material
-        {
-            get
-            {
-                if (!ownMaterial) { sharedMaterial = new Material(sharedMaterial); ownMaterial = true; }
-                return sharedMaterial;
-            }
-            set { sharedMaterial = value; ownMaterial = true; }
-        }
-
-        /// <summary>A copy shares the material, as Instantiate copies the reference.</summary>
-        internal override void Cloned(Component source, Dictionary<Object, Object> map) => ownMaterial = false;
     }
 
     public class SpriteRenderer : Renderer
@@ -69,9 +52,7 @@ namespace UnityEngine
         private HashSet<string> triggers = new HashSet<string>();
 
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var b) && b;
         public void SetTrigger(string name) => triggers.Add(name);
-        public void ResetTrigger(string name) => triggers.Remove(name);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo(stateName);
 
         internal override void Cloned(Component source, Dictionary<Object, Object> map)

@@ -13,8 +13,6 @@ namespace UnityEngine
             var p = transform.position;
             return new Vector3Int((int)Math.Floor(world.x - p.x), (int)Math.Floor(world.y - p.y), 0);
         }
-
-        public Vector3 GetCellCenterWorld(Vector3Int cell) => transform.position + new Vector3(cell.x + 0.5f, cell.y + 0.5f, 0);
     }
 }
 
@@ -59,7 +57,6 @@ namespace UnityEngine.Tilemaps
         }
 
         public TileBase GetTile(Vector3Int pos) => tiles.TryGetValue(pos, out var t) ? t : null;
-        public T GetTile<T>(Vector3Int pos) where T : TileBase => GetTile(pos) as T;
         public bool HasTile(Vector3Int pos) => tiles.ContainsKey(pos);
 
         private void MakeInstance(Vector3Int pos)
