@@ -21,6 +21,7 @@ namespace UnityEngine
         private static long made;
         private static int building;
         private static bool endOfFrame;
+        internal static bool quitRequested;
         internal static int? pendingScene;
         internal static Scene activeScene;
 
@@ -61,7 +62,7 @@ namespace UnityEngine
             while (pendingScene is int index) LoadNow(index);
             InputSystem.InputAction.UpdateAll();
             foreach (var c in Snapshot()) {
-                if (!c.started && !c.destroyed && ((c as Behaviour)?.isActiveAndEnabled ?? c.gameObject.activeInHierarchy)) {
+                if (!c.started && Runs(c)) {
                     c.started = true;
                     c.Send("Start");
                 }
@@ -82,19 +83,18 @@ namespace UnityEngine
             }
         }
 
-        internal static bool quitRequested;
-
         internal static IEnumerable<T> Live<T>() => components.Where(c => !c.destroyed && c.gameObject.activeInHierarchy).OfType<T>();
         private static List<Component> Snapshot() => components.ToList();
+        private static bool Runs(Component c) => !c.destroyed && ((c as Behaviour)?.isActiveAndEnabled ?? c.gameObject.activeInHierarchy);
 
         private static void Call(string message)
         {
             foreach (var c in Snapshot()) {
-                if (c.started && !c.destroyed && ((c as Behaviour)?.isActiveAndEnabled ?? c.gameObject.activeInHierarchy)) c.Send(message);
+                if (c.started && Runs(c)) c.Send(message);
             }
         }
 
-        internal static bool Send(Component c, string message, object[] args)
+        internal static void Send(Component c, string message, object[] args)
         {
             var key = (c.GetType(), message, args.FirstOrDefault()?.GetType());
             if (!messages.TryGetValue(key, out var method)) {
@@ -104,14 +104,12 @@ namespace UnityEngine
                 }
                 messages[key] = method;
             }
-            if (method == null) return false;
             try {
-                method.Invoke(c, args);
+                method?.Invoke(c, args);
             }
             catch (TargetInvocationException e) {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
-            return true;
         }
 
         internal static void Attach(GameObject go, Component c)

@@ -120,7 +120,7 @@ namespace UnityEngine
         /// <summary>Called before OnDisable and OnDestroy when the object is really destroyed.</summary>
         internal virtual void Destroying() { }
 
-        internal bool Send(string message, params object[] args) => Engine.Send(this, message, args);
+        internal void Send(string message, params object[] args) => Engine.Send(this, message, args);
     }
 
     public class Behaviour : Component
