@@ -121,7 +121,7 @@ namespace UnityEngine
             components.Add(c);
         }
 
-        private static IEnumerable<GameObject> Tree(GameObject go) => new[] { go }.Concat(go.transform.children.SelectMany(t => Tree(t.gameObject)));
+        internal static IEnumerable<GameObject> Tree(GameObject go) => new[] { go }.Concat(go.transform.children.SelectMany(t => Tree(t.gameObject)));
 
         /// <summary>Awake and OnEnable, in the order the components were made, for what became active.</summary>
         internal static void Activate(params GameObject[] roots)

@@ -123,8 +123,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
             => Boxes().Where(b => InCircle(b, point, radius, layerMask)).ToArray<Collider2D>();
 
-        private static IEnumerable<GameObject> Tree(GameObject go) => new[] { go }.Concat(go.transform.children.SelectMany(t => Tree(t.gameObject)));
-
         /// <summary>The physics step: gravity, motion, push-out, then OnCollisionEnter2D for new contacts.</summary>
         internal static void Simulate()
         {
@@ -133,7 +131,7 @@ namespace UnityEngine
             var bodies = Engine.Live<Rigidbody2D>().ToList();
             var own = new Dictionary<Rigidbody2D, HashSet<BoxCollider2D>>();
             foreach (var rb in bodies) {
-                var tree = new HashSet<BoxCollider2D>(Tree(rb.gameObject).SelectMany(g => g.components).OfType<BoxCollider2D>());
+                var tree = new HashSet<BoxCollider2D>(Engine.Tree(rb.gameObject).SelectMany(g => g.components).OfType<BoxCollider2D>());
                 own[rb] = tree;
                 if (rb.isKinematic || rb.destroyed) continue;
                 rb.velocity.y += -9.81f * rb.gravityScale * dt;
