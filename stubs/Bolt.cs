@@ -125,7 +125,6 @@ public class BoltConnection
     public string Name;
 }
 
-
 namespace Bolt
 {
     public struct PrefabId
