@@ -20,9 +20,7 @@ public class DiggerJobTests
     /// <summary>Boots to level 1 as the Digger; after runs each frame of level 1's coming in.</summary>
     private static DiggerBehaviour Boot(System.Action after = null)
     {
-        Host.Boot();
-        Run("2;5 Dig;60;5 Dig");
-        Host.Play(100, new string[0], after);
+        TestGame.Begin("Dig", 100, after);
         return Object.FindObjectOfType<DiggerBehaviour>();
     }
 
@@ -55,8 +53,7 @@ public class DiggerJobTests
     [Fact]
     public void CharacterSelection()
     {
-        Host.Boot();
-        Run("2;5 Dig;60");
+        TestGame.Begin();
         Assert.NotNull(Object.FindObjectOfType<CharacterSelectionScreen>());
         Assert.Null(Object.FindObjectOfType<DiggerBehaviour>());
         Host.Play(5, "Dig");

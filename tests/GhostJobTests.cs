@@ -11,11 +11,6 @@ using Object = UnityEngine.Object;
 /// <summary>Jobs 10, 11, 12, 14 and 15 of the design, each booting the game as the example does.</summary>
 public class GhostJobTests
 {
-    private static void Begin(string pick)
-    {
-        Host.Boot(); Host.Play(2); Host.Play(5, "Dig"); Host.Play(60); Host.Play(5, pick); Host.Play(100);
-    }
-
     private static JObject Dumped(string slug)
     {
         var file = Directory.GetFiles(".", $"A-*-{slug}.json").Single();
@@ -27,7 +22,7 @@ public class GhostJobTests
     [Fact]
     public void Ghost()
     {
-        Begin("Do");
+        TestGame.Begin("Do");
         var ghost = Object.FindObjectOfType<GhostBehaviour>();
         var body = ghost.GetComponent<GhostBody>();
         Host.Play(20, "Vertical"); Host.Play(50);
@@ -51,7 +46,7 @@ public class GhostJobTests
     [Fact]
     public void Hoppers()
     {
-        Begin("Do");
+        TestGame.Begin("Do");
         NextLevelEvent.Create(ReliabilityModes.ReliableOrdered).Send();
         Host.Play(150); Host.Play(20, "Horizontal"); Host.Play(270); Host.Play(1, "Jump"); Host.Play(14);
         var ghost = Object.FindObjectOfType<GhostBehaviour>().transform;
@@ -73,7 +68,7 @@ public class GhostJobTests
     [Fact]
     public void Lava()
     {
-        Begin("Dig");
+        TestGame.Begin("Dig");
         var lava = App.game.lava;
         var cam = Camera.main.transform;
         var digger = Object.FindObjectOfType<DiggerBehaviour>();

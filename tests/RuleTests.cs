@@ -10,15 +10,6 @@ using Object = UnityEngine.Object;
 /// <summary>The rules, branches and error paths beneath the jobs.</summary>
 public class RuleTests
 {
-    private static void Boot(string pick = null, int frames = 100)
-    {
-        Host.Boot();
-        Host.Play(2);
-        Host.Play(5, "Dig");
-        Host.Play(60);
-        if (pick != null) { Host.Play(5, pick); Host.Play(frames); }
-    }
-
     private static Tilemap Foreground() => Object.FindObjectOfType<GridController>().transform.Find("foreground").GetComponent<Tilemap>();
 
     /// <summary>Quadrants split on the diagonals; zero digs W. Rotate turns counter-clockwise.</summary>
@@ -50,7 +41,7 @@ public class RuleTests
     [InlineData(315, Direction.Se, 270, 315)]
     public void ShovelHeading(int angle, Direction d, int spriteZ, int colliderZ)
     {
-        Boot("Dig", 0);
+        TestGame.Begin("Dig", 0);
         var e = BoltNetwork.Instantiate(App.prefabs.shovelProjectile);
         var s = e.GetComponent<ShovelProjectile>();
         s.digger = Object.FindObjectOfType<DiggerBehaviour>();
@@ -75,7 +66,7 @@ public class RuleTests
     [InlineData(Direction.S, 8, 4, BlockType.LevelCheckpoint, 8, 3, "Sand")]
     public void BlockPlacedAndDug(Direction d, int x, int y, BlockType type, int cx, int cy, string tile)
     {
-        Boot("Dig");
+        TestGame.Begin("Dig");
         var map = Foreground();
         var p = new Vector3(x + .5f, y + .5f);
         var cell = new Vector3Int(cx, cy, 0);
@@ -89,7 +80,7 @@ public class RuleTests
     [Fact]
     public void DigBranches()
     {
-        Boot("Dig");
+        TestGame.Begin("Dig");
         var map = Foreground();
         var b = Object.FindObjectOfType<DiggerBody>();
         var sand = new Vector3Int(8, 3, 0);
@@ -111,7 +102,7 @@ public class RuleTests
     [Fact]
     public void TelemetryCountsAndDumpsOnceOnAServer()
     {
-        Boot();
+        TestGame.Begin();
         var t = App.telemetry;
         t.DecrementCounter("lost");
         t.IncrementCounter("deaths");
@@ -138,7 +129,7 @@ public class RuleTests
     [Fact]
     public void InputUnmappedAxisAndOneFrameMenu()
     {
-        Boot();
+        TestGame.Begin();
         var i = App.input;
         var seen = false;
         Host.Play(1, "Vertical");
@@ -155,7 +146,7 @@ public class RuleTests
     [Fact]
     public void DiggerBodyRules()
     {
-        Boot("Dig");
+        TestGame.Begin("Dig");
         var b = Object.FindObjectOfType<DiggerBody>();
         b.Walk(.3f);
         Assert.Equal(1, b.velocity.x);
@@ -177,7 +168,7 @@ public class RuleTests
     [Fact]
     public void GhostDashAndCooldown()
     {
-        Boot("Do");
+        TestGame.Begin("Do");
         var g = Object.FindObjectOfType<GhostBody>();
         Host.Play(10, "Horizontal");
         Host.Play(1, "Horizontal", "Jump");
@@ -201,7 +192,7 @@ public class RuleTests
     [Fact]
     public void SpawnerIntervalAndCap()
     {
-        Boot("Do");
+        TestGame.Begin("Do");
         int Hoppers() => Object.FindObjectsOfType<HopperBehaviour>().Length;
         Host.Play(30);
         Assert.Equal(1, Hoppers());
@@ -222,7 +213,7 @@ public class RuleTests
     [Fact]
     public void LavaStartAndRise()
     {
-        Boot("Do", 0);
+        TestGame.Begin("Do", 0);
         var lava = App.game.lava;
         var col = lava.GetComponent<BoxCollider2D>();
         Assert.False(col.enabled);
@@ -238,7 +229,7 @@ public class RuleTests
     [Fact]
     public void SwitchCharacterRespawnsTheGhost()
     {
-        Boot("Do");
+        TestGame.Begin("Do");
         var old = Object.FindObjectOfType<GhostBehaviour>();
         Host.Play(100);
         SwitchCharacterEvent.Create().Send();
