@@ -142,11 +142,12 @@ namespace UnityEngine
 
         internal static void Deactivate(GameObject go)
         {
-            foreach (var c in Tree(go).SelectMany(g => g.components).Where(c => c.enableCalled).OrderBy(c => c.order)) {
+            var tree = Tree(go).ToList();
+            foreach (var c in tree.SelectMany(g => g.components).Where(c => c.enableCalled).OrderBy(c => c.order)) {
                 c.enableCalled = false;
                 c.Send("OnDisable");
             }
-            coroutines.RemoveAll(r => Tree(go).Contains(r.owner.gameObject));
+            coroutines.RemoveAll(r => tree.Contains(r.owner.gameObject));
         }
 
         internal static T Copy<T>(T original, (Vector3 position, Quaternion rotation)? at) where T : Object
