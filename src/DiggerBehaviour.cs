@@ -26,12 +26,13 @@ public class DiggerBehaviour : Bolt.EntityBehaviour<IDiggerState>, IResettable
 		state.SetTransforms(state.Transform, transform);
 	}
 
-	void FixedUpdate()
+	void Update()
 	{
 		if (!entity.IsControllerOrOwner)
 			return;
 
-		// The presses are saved here and used in SimulateController, as GhostBehaviour does.
+		// The presses are caught once a frame here and used in SimulateController, as
+		// GhostBehaviour does.
 		jumpPressed |= App.input.GetButtonDown(Axis.Jump);
 		digPressed |= App.input.GetButtonDown(Axis.Dig);
 		throwPressed |= App.input.GetButtonDown(Axis.Throw);

@@ -24,7 +24,7 @@ public class GhostBehaviour : Bolt.EntityBehaviour<IGhostState>, IResettable
 	private int collectibleMask;
 	private float origSpeed;
 
-	private bool dashPressed;
+	private bool dashPressed, throwPressed;
 
 	void Awake()
 	{
@@ -73,6 +73,14 @@ public class GhostBehaviour : Bolt.EntityBehaviour<IGhostState>, IResettable
 		{
 			bodyLight.SetActive(state.CanDash);
 		}
+
+		// Presses are caught once a frame here and used in the fixed steps, so a frame with several
+		// steps acts on a press once and one with none keeps it.
+		if (entity.IsControllerOrOwner)
+		{
+			dashPressed |= App.input.GetButtonDown(Axis.Jump);
+			throwPressed |= App.input.GetButtonDown(Axis.Throw);
+		}
 	}
 
 	public override void Attached()
@@ -107,17 +115,11 @@ public class GhostBehaviour : Bolt.EntityBehaviour<IGhostState>, IResettable
 			return;
 		}
 
-		// The press is saved here and used in SimulateController, so a press between simulation
-		// ticks is not lost.
-		if (App.input.GetButtonDown(Axis.Jump))
-		{
-			dashPressed = true;
-		}
-
-		if (App.input.GetButtonDown(Axis.Throw) && App.game.BlockCount > 0)
+		if (throwPressed && App.game.BlockCount > 0)
 		{
 			App.game.AddBlock(Direction.S, transform.position, BlockType.Stone);
 		}
+		throwPressed = false;
 	}
 
 	public override void SimulateController()

@@ -127,7 +127,7 @@ public class DiggerJobTests
     {
         var digger = Boot();
         var hand = digger.GetComponentInChildren<ShovelThrower>().GetComponent<SpriteRenderer>();
-        Run("10 Horizontal;1 Throw");
+        Run("10 Horizontal;1 Throw;1");
         var shovel = Object.FindObjectOfType<ShovelProjectile>();
         var start = shovel.transform.position;
         Assert.False(hand.enabled);

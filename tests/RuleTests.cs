@@ -172,6 +172,7 @@ public class RuleTests
         var g = Object.FindObjectOfType<GhostBody>();
         Host.Play(10, "Horizontal");
         Host.Play(1, "Horizontal", "Jump");
+        Host.Play(1, "Horizontal");
         var x = g.transform.position.x;
         Assert.True(g.IsDashing);
         Host.Play(12, "Horizontal");
@@ -179,12 +180,12 @@ public class RuleTests
         Host.Play(20, "Horizontal");
         Assert.True(g.transform.position.x > 5);
         Assert.False(g.IsDashing);
-        Host.Play(1, "Jump");
+        Host.Play(1, "Jump"); Host.Play(1);
         Assert.False(g.IsDashing);
         Assert.False(g.CanDash);
         Host.Play(50);
         Assert.True(g.CanDash);
-        Host.Play(1, "Jump");
+        Host.Play(1, "Jump"); Host.Play(1);
         Assert.True(g.IsDashing);
     }
 
