@@ -97,9 +97,8 @@ using Bolt;
 			}
 
 			gravityScale = oldGrav;
-			// dashDir is the full old velocity, not unit length, so this gives the old speed
-			// squared in the old direction, e.g. (2,0) becomes (4,0).
-			velocity = dashDir * oldVel;
+			// The old speed in the old direction.
+			velocity = dashDir.normalized * oldVel;
 			isDashing = false;
 		}
 
