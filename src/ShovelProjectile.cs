@@ -111,6 +111,7 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
         // OnEvent calls digger.Reload, so a shovel whose digger is gone is destroyed instead.
         if (digger == null) {
             BoltNetwork.Destroy(gameObject);
+            return;
         }
 
         if (state.Collided) {
