@@ -13,14 +13,17 @@ public class TileBehaviour : MonoBehaviour
         App.game.BlockCount--;
         
         // Destruction during application exit must not count blocks or spawn effects and bats.
-        Application.quitting += () =>
-        {
-            quitting = true;
-        };
+        Application.quitting += OnQuitting;
+    }
+
+    void OnQuitting()
+    {
+        quitting = true;
     }
 
     void OnDestroy()
     {
+        Application.quitting -= OnQuitting;
         if (quitting) return;
 
         App.game.BlockCount++;
