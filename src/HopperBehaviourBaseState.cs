@@ -61,6 +61,6 @@ public class HopperBehaviourBaseState {
     }
     protected void WalkRight()
     {
-        rb.AddForce(Vector2.left, ForceMode2D.Force);
+        rb.AddForce(Vector2.right, ForceMode2D.Force);
     }
 }
