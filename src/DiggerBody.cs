@@ -136,9 +136,7 @@ using UnityEngine.Assertions;
 				velocity = new Vector2(0, velocity.y);
 			}
 
-			float novelosityX = velocity.x * Time.fixedDeltaTime;
-			float novelosityY = velocity.y * Time.fixedDeltaTime;
-			transform.position += new Vector3(novelosityX, novelosityY, 0);
+			transform.position += new Vector3(velocity.x * Time.fixedDeltaTime, velocity.y * Time.fixedDeltaTime, 0);
 
 			// Rising or dead uses gravity 5 and falling uses 1.5, so the next step after the peak
 			// falls slowly.

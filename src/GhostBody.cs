@@ -127,9 +127,7 @@ using Bolt;
 			// holding the ghost back.
 			velocity += isDashing ? Vector2.zero : forceBall * 1.2f;
 
-			float novelosityX = velocity.x * Time.fixedDeltaTime;
-			float novelosityY = velocity.y * Time.fixedDeltaTime;
-			transform.position += new Vector3(novelosityX, novelosityY, 0);
+			transform.position += new Vector3(velocity.x * Time.fixedDeltaTime, velocity.y * Time.fixedDeltaTime, 0);
 		}
 
 		private bool CheckForWalls(Vector2 dir)
