@@ -16,14 +16,14 @@ public class GridController : MonoBehaviour
 
 	private void AddBlock(Vector3 worldPos, TileBase tileBase)
 	{
-		Vector3Int FG_POS = grid.WorldToCell(worldPos);
-		if (foreground.HasTile(FG_POS))
+		Vector3Int cell = grid.WorldToCell(worldPos);
+		if (foreground.HasTile(cell))
 			return;
 
 		// Placing a block also removes any overlay on that cell.
-		foreground.SetTile(FG_POS, tileBase);
-		overlays.SetTile(FG_POS, null);
-		Debug.Log("Added block " + tileBase.name + " at " + FG_POS);
+		foreground.SetTile(cell, tileBase);
+		overlays.SetTile(cell, null);
+		Debug.Log("Added block " + tileBase.name + " at " + cell);
 	}
 
 	/// <summary>
@@ -33,20 +33,20 @@ public class GridController : MonoBehaviour
 	/// </summary>
 	private bool RemoveBlock(Vector3 worldPos)
 	{
-		Vector3Int FG_POS = grid.WorldToCell(worldPos);
-		if (!foreground.HasTile(FG_POS))
+		Vector3Int cell = grid.WorldToCell(worldPos);
+		if (!foreground.HasTile(cell))
 			return false;
-		else if(App.game.BlockCount == 3 && foreground.HasTile(FG_POS))
+		else if(App.game.BlockCount == 3 && foreground.HasTile(cell))
         {
 			return true;
 		}
-		else if(!((DiggerForegroundTile)foreground.GetTile(FG_POS)).isDiggable)
+		else if(!((DiggerForegroundTile)foreground.GetTile(cell)).isDiggable)
         {
 			return true;
         }
 		App.telemetry.IncrementCounter("totalDigs");
-		foreground.SetTile(FG_POS, null);
-		overlays.SetTile(FG_POS, null);
+		foreground.SetTile(cell, null);
+		overlays.SetTile(cell, null);
 		return false;
 	}
 
