@@ -6,13 +6,13 @@ public class HopperBehaviourBaseState {
 
     protected Rigidbody2D rb;
     protected Animator anim;
-    protected HopperBehaviour hp;
+    protected HopperBehaviour hopper;
 
-    public HopperBehaviourBaseState(Rigidbody2D rb, Animator anim, HopperBehaviour hp)
+    public HopperBehaviourBaseState(Rigidbody2D rb, Animator anim, HopperBehaviour hopper)
     {
         this.rb = rb;
         this.anim = anim;
-        this.hp = hp;
+        this.hopper = hopper;
     }
 
     public virtual HopperBehaviourBaseState Evaluate() { return this; }
@@ -35,7 +35,7 @@ public class HopperBehaviourBaseState {
 
     protected void Jump(Vector2 dir)
     {
-        hp.StartCoroutine(JumpSequence(dir));
+        hopper.StartCoroutine(JumpSequence(dir));
     }
 
     /// <summary>
@@ -46,7 +46,7 @@ public class HopperBehaviourBaseState {
     {
         float jumpTime = Time.time;
         rb.velocity = new Vector2(rb.velocity.x, 0);
-        rb.AddForce(Vector2.up * hp.jumpForce, ForceMode2D.Impulse);
+        rb.AddForce(Vector2.up * hopper.jumpForce, ForceMode2D.Impulse);
         yield return new WaitUntil(() => {
             // The predicate runs once per frame, so the total push depends on the frame rate.
             rb.AddForce(dir * 2.5f, ForceMode2D.Force);
@@ -57,7 +57,7 @@ public class HopperBehaviourBaseState {
 
     protected void Walk(Vector2 dir)
     {
-        rb.AddForce(dir.normalized * hp.walkForce, ForceMode2D.Force);
+        rb.AddForce(dir.normalized * hopper.walkForce, ForceMode2D.Force);
     }
     protected void WalkRight()
     {

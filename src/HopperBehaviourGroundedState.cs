@@ -8,7 +8,7 @@ public class HopperBehaviourGroundedState : HopperBehaviourBaseState
     {
         if (CheckLava())
         {
-            return new HopperBehaviourSwimState(rb, anim, hp);
+            return new HopperBehaviourSwimState(rb, anim, hopper);
         }
         if (CheckGrounded())
         {
@@ -16,7 +16,7 @@ public class HopperBehaviourGroundedState : HopperBehaviourBaseState
             Vector2 dir = Vector2.right * Mathf.Sign(rb.velocity.x);
             // A popped hopper jumps every 3 s; lastJumpTime only resets when this state is made
             // again.
-            if (CheckWall(dir) || (hp.IsPopped && Time.time - lastJumpTime > 3f))
+            if (CheckWall(dir) || (hopper.IsPopped && Time.time - lastJumpTime > 3f))
             {
                 Jump(dir.normalized);
                 return this;
@@ -32,10 +32,10 @@ public class HopperBehaviourGroundedState : HopperBehaviourBaseState
             return this;
         }
        anim.SetBool("IsGrounded", false);
-        return new HopperBehaviourAirborneState(rb, anim, hp);
+        return new HopperBehaviourAirborneState(rb, anim, hopper);
     }
 
-	public HopperBehaviourGroundedState(Rigidbody2D rb, Animator anim, HopperBehaviour hp) : base(rb, anim, hp)
+	public HopperBehaviourGroundedState(Rigidbody2D rb, Animator anim, HopperBehaviour hopper) : base(rb, anim, hopper)
 	{
         anim.SetBool("IsGrounded", true);
 		rb.gravityScale = 2;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class HopperBehaviourSwimState : HopperBehaviourBaseState
 {
-    public HopperBehaviourSwimState(Rigidbody2D rb, Animator anim, HopperBehaviour hp) : base(rb, anim, hp)
+    public HopperBehaviourSwimState(Rigidbody2D rb, Animator anim, HopperBehaviour hopper) : base(rb, anim, hopper)
     {
         anim.SetBool("IsGrounded", false);
         // Negative gravity makes the hopper float up through the liquid.
@@ -13,7 +13,7 @@ public class HopperBehaviourSwimState : HopperBehaviourBaseState
     {
         if (!CheckLava())
         {
-            return new HopperBehaviourAirborneState(rb, anim, hp);
+            return new HopperBehaviourAirborneState(rb, anim, hopper);
         }
         if (CheckWall(rb.velocity))
         {
