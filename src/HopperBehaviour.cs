@@ -10,7 +10,7 @@ public class HopperBehaviour : Bolt.EntityEventListener<IHopperState>, IEnemy
 
     HopperBehaviourBaseState currentBehaviourState;
 
-    private Transform rend;
+    private Transform spriteTransform;
 
     public float walkForce;
     public float jumpForce;
@@ -22,14 +22,14 @@ public class HopperBehaviour : Bolt.EntityEventListener<IHopperState>, IEnemy
         Animator anim = GetComponentInChildren<Animator>();
         state.SetAnimator(anim);
         rb = GetComponent<Rigidbody2D>();
-        rend = GetComponentInChildren<SpriteRenderer>().transform;
+        spriteTransform = GetComponentInChildren<SpriteRenderer>().transform;
     }
 
     void Update()
     {
         // Flips the sprite so it faces its movement; at zero speed Mathf.Sign gives 1, so it faces
         // left.
-        rend.localScale = new Vector3 (-Mathf.Sign(state.Velocity.x), 1, 1);
+        spriteTransform.localScale = new Vector3 (-Mathf.Sign(state.Velocity.x), 1, 1);
 
 
     }
