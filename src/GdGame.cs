@@ -313,13 +313,13 @@ public class GdGame : MonoBehaviour
     /// </summary>
     public void HandleBlockRemoveEvent(Direction dir, Vector3 pos)
     {
-        var success = currentGridController.TryToRemoveBlock(pos, dir);
+        var tileStayed = currentGridController.TryToRemoveBlock(pos, dir);
 
         var ghost = FindObjectOfType<GhostBehaviour>();
         var digger = FindObjectOfType<DiggerBehaviour>();
 
-        if (ghost != null) ghost.Tilt(success);
-        if (digger != null) digger.Slash(dir, success);
+        if (ghost != null) ghost.Tilt(tileStayed);
+        if (digger != null) digger.Slash(dir, tileStayed);
     }
 
     public void HandleBlockAddEvent(Direction dir, Vector3 pos, BlockType type)
