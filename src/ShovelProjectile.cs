@@ -204,7 +204,7 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
             rb.gravityScale = 0;
             rb.isKinematic = true;
             // Points the shovel at the contact so it looks lodged in the block.
-            SetStateRotation(((Vector2)collision.GetContact(0).point - rb.position).normalized);
+            SetStateRotation((collision.GetContact(0).point - rb.position).normalized);
         }
     }
 
