@@ -134,8 +134,6 @@ using Bolt;
 		{
 			Vector3 pos = transform.position;
 
-			var bot = Physics2D.Raycast(pos, dir, 0.45f, terrainMask);
-
-			return bot.collider;
+			return Physics2D.Raycast(pos, dir, 0.45f, terrainMask).collider;
 		}
 	}
