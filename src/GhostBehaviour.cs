@@ -177,9 +177,7 @@ public class GhostBehaviour : Bolt.EntityBehaviour<IGhostState>, IResettable
 
 	public void Tilt(bool tilt)
 	{
-		// The & is a non-short-circuit and, which works the same here because both operands are
-		// bool.
-		if (App.game.BlockCount == 3 & tilt)
+		if (App.game.BlockCount == 3 && tilt)
 		{
 			App.telemetry.IncrementCounter("digsWhileFull");
 			StartCoroutine(GhostTilt());
