@@ -143,10 +143,10 @@ public class LavaPlane : EntityEventListener<ILavaState>
             return;
         }
 
-        float len = rt / riseInterval;
-        state.Height = lastRiseHeight + riseCurve.Evaluate(len);
-        state.Intensity = shakeCurve.Evaluate(len);
-        vibrateIntensity = 0.67f * shakeCurve.Evaluate(len);
+        float progress = rt / riseInterval;
+        state.Height = lastRiseHeight + riseCurve.Evaluate(progress);
+        state.Intensity = shakeCurve.Evaluate(progress);
+        vibrateIntensity = 0.67f * shakeCurve.Evaluate(progress);
     }
 
     public override void Detached()
